@@ -138,6 +138,7 @@ namespace AppServerClient.Tests
                         Assert.Equal(1, registros);
                         parametros = 2;
                         Assert.Equal("Silla", proxy.AS_GetRecords("articulos", -1, out registros, 0, "select nombre from articulos where codigo = ?", ref parametros, ref owner));
+                        Assert.Equal("", parametros);
                         Assert.Equal("2\tSilla", proxy.AS_RowRequest("articulos", 2, 0, ref owner));
                 }
 
