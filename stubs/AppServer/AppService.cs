@@ -160,7 +160,7 @@ namespace AppServer
                                 string[] valores = linea.Split('\t');
                                 try
                                 {
-                                        Filas("insert into " + ProviderName + " values (?" + new string(',', valores.Length - 1).Replace(",", ", ?") + ")", valores, -1);
+                                        Filas("insert into " + ProviderName + " values (" + string.Join(", ", Array.ConvertAll(valores, v => "?")) + ")", valores, -1);
                                 }
                                 catch (SqliteException e)
                                 {
