@@ -346,19 +346,18 @@ namespace AppServerClient
 						}
 						catch (System.ServiceModel.CommunicationException e) 
                         {	
-								// Connection failures here return 0 with the message in p_txtError
-								// instead of throwing. InicializaServer only treats 1 as failure,
-								// so a re-login that cannot reach the server returns normally and
-								// the retried call then fails on its own.
+								// Connection failures here return 1, the failure code, with the
+								// message in p_txtError instead of throwing, so InicializaServer
+								// raises it and the retried call never runs on a dead session.
 								p_data_out = (Object)0;
 								p_txtError = e.Message; //string
-								return 0;
+								return 1;
 						}
 						catch (System.TimeoutException e)
 						{
 								p_data_out = (Object)0;
 								p_txtError = e.Message; 
-								return 0;
+								return 1;
 						}
 						catch (Exception e)
 						{	
@@ -588,8 +587,10 @@ namespace AppServerClient
                         g_valueA = valueA;
                         g_valueB = valueB;
 
-                        // Every call replaces the channel. The previous channel is not closed
-                        // here, so only the last one is closed or aborted by Dispose.
+                        // Every call replaces the channel. The previous one, possibly faulted,
+                        // is aborted first so channels do not pile up across retries.
+                        if (com != null)
+                                ((System.ServiceModel.IClientChannel)com).Abort();
                         com = new ServiceWrapper<IAppService>(valueA, valueB).Channel;
                 }
 

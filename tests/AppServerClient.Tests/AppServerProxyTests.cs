@@ -72,6 +72,8 @@ namespace AppServerClient.Tests
                         Assert.Equal(new Object[] { "ana" }, salida);
                         Assert.Equal(1, proxy.ProgramLogin(new Object[] { "ana", "" }, out salida, out error));
                         Assert.Equal("Usuario o clave no validos", error);
+                        servidor.Reiniciar();
+                        Assert.Equal(1, proxy.ProgramLogin(new Object[] { "ana", "clave" }, out salida, out error));
                 }
 
                 [Fact]
