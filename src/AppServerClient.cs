@@ -15,7 +15,7 @@ namespace AppServerClient
 	    [Guid("6B3F1434-26CF-4A81-B163-A884A14811C4")]
         public interface IAppServerProxy
         {
-                void Set_Appserver(string valueA, string valueB);
+                void Set_Appserver(string host, string port);
                 Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
                 Int32 Generic(Object pDataIN, out Object pDataOUT);
                 DateTime BuscarFechaServidor();
@@ -41,8 +41,8 @@ namespace AppServerClient
                 private Object g_data_in;
                 private Object g_data_out;
                 private string g_Txterror;
-                private string g_valueA;
-                private string g_valueB;
+                private string g_host;
+                private string g_port;
                 /// <summary>
                 /// Text sent back to the COM caller after a timeout or lost connection when the
                 /// call is not retried, telling the user to log in again.
@@ -61,7 +61,7 @@ namespace AppServerClient
                 /// </summary>
                 private void InicializaServer()
                 {
-                        Set_Appserver(g_valueA, g_valueB);
+                        Set_Appserver(g_host, g_port);
                         // ProgramLogin returns 1 on failure; its text is raised as a COMException
                         // so the retry in the caller never runs on a dead session. Set_Appserver
                         // comes first because it replaces the channel with a new session-bound one
@@ -582,16 +582,16 @@ namespace AppServerClient
 
                 #region IAppServer Members
 
-                public void Set_Appserver(string valueA, string valueB)
+                public void Set_Appserver(string host, string port)
                 {
-                        g_valueA = valueA;
-                        g_valueB = valueB;
+                        g_host = host;
+                        g_port = port;
 
                         // Every call replaces the channel. The previous one, possibly faulted,
                         // is aborted first so channels do not pile up across retries.
                         if (com != null)
                                 ((System.ServiceModel.IClientChannel)com).Abort();
-                        com = new ServiceWrapper<IAppService>(valueA, valueB).Channel;
+                        com = new ServiceWrapper<IAppService>(host, port).Channel;
                 }
 
                 private void OnChannelFaulted(object sender, EventArgs e)
