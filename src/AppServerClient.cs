@@ -349,13 +349,13 @@ namespace AppServerClient
 								// Connection failures here return 1, the failure code, with the
 								// message in p_txtError instead of throwing, so InicializaServer
 								// raises it and the retried call never runs on a dead session.
-								p_data_out = (Object)0;
-								p_txtError = e.Message; //string
+								p_data_out = 0;
+								p_txtError = e.Message;
 								return 1;
 						}
 						catch (System.TimeoutException e)
 						{
-								p_data_out = (Object)0;
+								p_data_out = 0;
 								p_txtError = e.Message; 
 								return 1;
 						}
@@ -490,8 +490,7 @@ namespace AppServerClient
                         try
                         {
 								Object[] DataIn = (Object[])pDataIN;
-								Int32 RetSocket = com.GenerarRMT(DataIn);
-								return RetSocket;
+								return com.GenerarRMT(DataIn);
                         }
 						catch (System.ServiceModel.FaultException e)
 						{	
@@ -580,7 +579,7 @@ namespace AppServerClient
 						}						
 				}
 
-                #region IAppServer Members
+                #region Set_Appserver
 
                 public void Set_Appserver(string host, string port)
                 {
